@@ -1,0 +1,66 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using StudentCenter;
+
+namespace StudentCenter
+{
+    public class CGIPage : Page
+    {
+        public void log(params object[] message)
+        {
+            Tools.Debug.add_log(@"c:\log\ASPXCGILog.txt", message);
+        }
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            log("------------New {0} Request------------", Request.RawUrl);
+        }
+        protected string logError(Exception ex)
+        {
+            log(ex.ToString());
+            return String.Format("{{Error: \"{0}\"}}",
+                Tools.Web.EncodeStringForJavaScript(ex.ToString()));
+        }
+    }
+
+    public class PersonCGIPage : CGIPage
+    {
+        public Person p;
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            p = new Person(int.Parse(Request.Cookies["ID"].Value));
+        }
+    }
+
+    public class StudentCGIPage : PersonCGIPage
+    {
+        public Student s;
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            s = new Student(p);
+        }
+    }
+
+    public class ProfessorCGIPage : PersonCGIPage
+    {
+        public Professor prof;
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            prof = new Professor(p);
+        }
+    }
+
+    public class AdminCGIPage : PersonCGIPage
+    {
+        public Admin a;
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            a = new Admin(p);
+        }
+    }
+}
