@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Web.UI;
+using System.Web.Script.Serialization;
 using StudentCenter;
 
 namespace StudentCenter
@@ -21,6 +22,18 @@ namespace StudentCenter
             log(ex.ToString());
             return String.Format("{{Error: \"{0}\"}}",
                 Tools.Web.EncodeStringForJavaScript(ex.ToString()));
+        }
+        //write what the job returns as JSON, or the error when it throws
+        protected void answer(Func<object> job)
+        {
+            try
+            {
+                Response.Write(new JavaScriptSerializer().Serialize(job()));
+            }
+            catch (Exception ex)
+            {
+                Response.Write(logError(ex));
+            }
         }
     }
 
