@@ -92,7 +92,7 @@ namespace SqlServerStandIn
                                 else throw new NotSupportedException("TDS message type " + type);
                             }
                         }
-                        catch (Exception ex) when (!(ex is IOException))
+                        catch (Exception ex)
                         {
                             w.Clear();
                             w.Error(ex.Message);
