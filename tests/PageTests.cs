@@ -33,7 +33,11 @@ namespace StudentCenter.Tests
             Site site = new Site();
             Person p = Site.Json.Deserialize<Person>(site.Get("Login.aspx?Username=abrown&LoginPass=brownpass"));
             Assert.Equal(new object[] { 4, "abrown", 1 }, new object[] { p.ID, p.Username, p.Role });
-            Assert.Equal("4", site.ID.Value);
+            Assert.Equal("Alice Brown", site.Get<string>("DisplayName.aspx"));
+            // a cookie that Login did not set signs no one in
+            var forged = new System.Net.WebClient();
+            forged.Headers.Add("Cookie", "ID=4");
+            Assert.StartsWith("{Error: \"", forged.DownloadString(new Uri(Site.Root, "DisplayName.aspx")));
         }
 
         [Fact]
@@ -70,6 +74,9 @@ namespace StudentCenter.Tests
                 new object[] { profile.EmailAddress, profile.AboutMe, profile.ProfilePicLen });
             Assert.Equal("Bobby", bob.Get<string>("DisplayName.aspx"));
             Assert.Equal(pic, bob.GetBytes("ProfilePic.aspx"));
+            // a field left out is saved empty
+            Assert.Equal("true", bob.Get("UpdateProfile.aspx?PreferredName=Bobby&EmailAddress=bob@example.org"));
+            Assert.Null(bob.Get<Profile>("Profile.aspx").AboutMe);
         }
 
         [Fact]
@@ -154,6 +161,10 @@ namespace StudentCenter.Tests
             List<CourseTime> times = admin.Get<List<CourseTime>>("CourseTimes.aspx?CourseID=" + c.CourseID);
             Assert.Equal(new[] { "Monday 15:00", "Sunday 10:00" }, times.Select(t => t.Weekday + " " + t.StartTime));
             Assert.Equal(monday, times[0].CourseTimeID);
+            // a course of every term (Term NULL) updates too
+            Course calculus = admin.Get<List<Course>>("CourseList.aspx").Single(x => x.CourseID == 1);
+            calculus.CourseTimesList = admin.Get<List<CourseTime>>("CourseTimes.aspx?CourseID=1");
+            Assert.Equal("true", admin.PostCourse("UpdateCourse.aspx", calculus));
         }
 
         [Fact]
@@ -201,6 +212,7 @@ namespace StudentCenter.Tests
             Site alice = Alice();
             int schedule = alice.Get<int>("SelectCourse.aspx?CourseID=2");
             Assert.Equal(schedule, alice.Get<List<Course>>("SelectedCourses.aspx").Single(c => c.CourseID == 2).ScheduleID);
+            Assert.Equal("false", Bob().Get("DropCourse.aspx?ScheduleID=" + schedule));
             Assert.Equal("true", alice.Get("DropCourse.aspx?ScheduleID=" + schedule));
             Assert.DoesNotContain(alice.Get<List<Course>>("SelectedCourses.aspx"), c => c.CourseID == 2);
             Assert.Equal("false", alice.Get("DropCourse.aspx?ScheduleID=" + schedule));

@@ -69,7 +69,7 @@ namespace StudentCenter
                 {
                     dbo.Command.Parameters.AddWithValue("@Title", c.Title);
                     dbo.Command.Parameters.AddWithValue("@Grade", c.Grade);
-                    dbo.Command.Parameters.AddWithValue("@Term", c.Term);
+                    dbo.Command.Parameters.AddWithValue("@Term", (object)c.Term ?? DBNull.Value);
                     dbo.Command.Parameters.AddWithValue("@ProfessorID", c.ProfessorID);
                     dbo.Command.Parameters.AddWithValue("@Credits", c.Credits);
                     dbo.Command.Parameters.AddWithValue("@CourseID", c.CourseID);
@@ -171,7 +171,7 @@ namespace StudentCenter
                     dbo.Command.Parameters.AddWithValue("@CourseCode", c.CourseCode);
                     dbo.Command.Parameters.AddWithValue("@Title", c.Title);
                     dbo.Command.Parameters.AddWithValue("@Grade", c.Grade);
-                    dbo.Command.Parameters.AddWithValue("@Term", c.Term);
+                    dbo.Command.Parameters.AddWithValue("@Term", (object)c.Term ?? DBNull.Value);
                     dbo.Command.Parameters.AddWithValue("@ProfessorID", c.ProfessorID);
                     dbo.Command.Parameters.AddWithValue("@Credits", c.Credits);
 
@@ -292,8 +292,9 @@ namespace StudentCenter
         {
             using (DBO dbo = new DBO())
             {
-                dbo.Command.CommandText = SQL.DropCourse;
+                dbo.Command.CommandText = SQL.DropCourse + " and StudentID=@StudentID";
                 dbo.Command.Parameters.AddWithValue("@ScheduleID", ScheduleID);
+                dbo.Command.Parameters.AddWithValue("@StudentID", ID);
                 if (dbo.Command.ExecuteNonQuery() == 1)
                 {
                     return true;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Web;
+using System.Web.Security;
 
 namespace StudentCenter
 {
@@ -16,7 +17,7 @@ namespace StudentCenter
                 {
                     return false;
                 }
-                Response.Cookies.Add(new HttpCookie("ID", person.ID.ToString()));
+                Response.Cookies.Add(new HttpCookie("ID", FormsAuthentication.Encrypt(new FormsAuthenticationTicket(person.ID.ToString(), false, 30))));
                 return person;
             });
         }

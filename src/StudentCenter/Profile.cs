@@ -40,9 +40,9 @@ namespace StudentCenter
 
                 dbo.Command.CommandText = SQL.UpdateProfileSQL;
 
-                dbo.Command.Parameters.AddWithValue("@PreferredName", sp.PreferredName);
-                dbo.Command.Parameters.AddWithValue("@EmailAddress", sp.EmailAddress);
-                dbo.Command.Parameters.AddWithValue("@AboutMe", sp.AboutMe);
+                dbo.Command.Parameters.AddWithValue("@PreferredName", (object)sp.PreferredName ?? DBNull.Value);
+                dbo.Command.Parameters.AddWithValue("@EmailAddress", (object)sp.EmailAddress ?? DBNull.Value);
+                dbo.Command.Parameters.AddWithValue("@AboutMe", (object)sp.AboutMe ?? DBNull.Value);
 
                 dbo.Command.Parameters.AddWithValue("@ID", p.ID);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Web.UI;
+using System.Web.Security;
 using System.Web.Script.Serialization;
 using StudentCenter;
 
@@ -43,7 +44,7 @@ namespace StudentCenter
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            p = new Person(int.Parse(Request.Cookies["ID"].Value));
+            p = new Person(int.Parse(FormsAuthentication.Decrypt(Request.Cookies["ID"].Value).Name));
         }
     }
 
