@@ -82,7 +82,7 @@ namespace StudentCenter
         {
             using (DBO dbo = new DBO())
             {
-                dbo.Command.CommandText = SQL.GetPrpfilePicSQL;
+                dbo.Command.CommandText = SQL.GetProfilePicSQL;
 
                 dbo.Command.Parameters.AddWithValue("@ID", this.ID);
                SqlDataReader rdr;
@@ -181,7 +181,7 @@ namespace StudentCenter
         public static string LoginSQL = "Select Role, ID from Users where Username=@Username and LoginPass=@LoginPass";
         public static string GetNamesSQL = "Select FirstName+' '+LastName as Name,PreferredName from Users where ID=@ID";
         public static string GetProfileSQL = "Select EmailAddress, AboutMe, DATALENGTH(ProfilePic) from Users where ID=@ID";
-        public static string GetPrpfilePicSQL = "Select DATALENGTH(ProfilePic), ProfilePic from Users where ID=@ID";
+        public static string GetProfilePicSQL = "Select DATALENGTH(ProfilePic), ProfilePic from Users where ID=@ID";
         public static string UpdateProfileSQL = "update Users set PreferredName=@PreferredName, EmailAddress=@EmailAddress, AboutMe=@AboutMe where ID=@ID";
         public static string UploadPicSQL = "update Users set ProfilePic=@ProfilePic where ID = @ID";
         public static string GetGradeSQL = "select AVG(Score) from Schedules where StudentID = @StudentID and Score is not NULL group by StudentID";
